@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Logging;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Logging.Tests
@@ -52,6 +56,58 @@ namespace Logging.Tests
             CustomLogger.CreateLog(12, LordaliaLogType.Guest_API, " ", new Exception("dropped"));
 
             Assert.False(File.Exists(guestLog));
+        }
+
+        [Fact]
+        public async Task OnlineEntryIsPostedToTheWebService()
+        {
+            var body = await ReceivePost(() => CustomLogger.CreateLog(7, LordaliaLogType.Share_API, "hello", new Exception("boom"), pIsOnline: true));
+
+            Assert.Equal(7, (int)body["VenueId"]);
+            Assert.Equal((int)LordaliaLogType.Share_API, (int)body["LogType"]);
+            Assert.EndsWith("hello", (String)body["Message"]);
+            Assert.StartsWith("System.Exception: boom", (String)body["Exception"]);
+        }
+
+        [Fact]
+        public async Task DevModeSendsEntriesOnlineInsteadOfToAFile()
+        {
+            Environment.SetEnvironmentVariable("DEV_MODE", "1");
+
+            var body = await ReceivePost(() => CustomLogger.CreateLog(12, LordaliaLogType.Guest_API, "dev"));
+
+            Assert.EndsWith("dev", (String)body["Message"]);
+            Assert.False(File.Exists(guestLog));
+        }
+
+        // Points the AzureWebApp setting at a loopback listener, runs the call and returns the JSON it posted to /logs/Create.
+        private static async Task<JObject> ReceivePost(Action call)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var prefix = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            Environment.SetEnvironmentVariable("AzureWebApp", prefix);
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            try
+            {
+                call();
+                var received = listener.GetContextAsync();
+                Assert.Same(received, await Task.WhenAny(received, Task.Delay(10000)));
+                var context = received.Result;
+                Assert.Equal("POST", context.Request.HttpMethod);
+                Assert.Equal("/logs/Create", context.Request.Url.AbsolutePath);
+                String json;
+                using (var reader = new StreamReader(context.Request.InputStream)) json = reader.ReadToEnd();
+                context.Response.Close();
+                return JObject.Parse(json);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
