@@ -26,7 +26,7 @@ namespace Logging
         {
             // Entries with neither an exception nor visible message text are dropped before any
             // routing, so blank calls never reach the service or the files.
-            if (pException == null && String.IsNullOrEmpty(pMessage.ToString().Trim()))
+            if (pException == null && (pMessage == null || String.IsNullOrEmpty(pMessage.ToString().Trim())))
             {
                 return;
             }
@@ -61,7 +61,7 @@ namespace Logging
             {
                 // Blocks until the file write completes so entries from one thread are appended in
                 // call order.
-                writeLog(pVenueID, pMessage.ToString(), pException, pLogType).Wait();
+                writeLog(pVenueID, pMessage == null ? null : pMessage.ToString(), pException, pLogType).Wait();
             }
         }
 
@@ -72,9 +72,8 @@ namespace Logging
             try
             {
                 if (String.IsNullOrEmpty(pMessage) && pException == null) { return; }
-                // A whitespace-only message ends the call even when an exception is supplied, so
-                // that exception is not logged.
-                if (!String.IsNullOrEmpty(pMessage) && pMessage.Trim() == "") { return; }
+                // A whitespace-only message ends the call unless an exception is supplied.
+                if (pException == null && !String.IsNullOrEmpty(pMessage) && pMessage.Trim() == "") { return; }
 
                 if (pLogType == LordaliaLogType.Guest_API || pLogType == LordaliaLogType.Share_API)
                 {

@@ -50,12 +50,14 @@ namespace Logging.Tests
         }
 
         [Fact]
-        public void BlankEntriesAreDropped()
+        public void BlankEntriesAreDroppedButAnExceptionWithoutMessageIsWritten()
         {
             CustomLogger.CreateLog(12, LordaliaLogType.Guest_API, "   ");
-            CustomLogger.CreateLog(12, LordaliaLogType.Guest_API, " ", new Exception("dropped"));
-
+            CustomLogger.CreateLog(12, LordaliaLogType.Guest_API, null);
             Assert.False(File.Exists(guestLog));
+
+            CustomLogger.CreateLog(12, LordaliaLogType.Guest_API, null, new Exception("no message"));
+            Assert.Contains("no message", File.ReadAllText(guestLog));
         }
 
         [Fact]
