@@ -127,10 +127,10 @@ namespace Logging
                         var assemblyLocation = assembly.Location;
                         if (assemblyLocation != null)
                         {
-                            var assemblyN = System.Reflection.AssemblyName.GetAssemblyName(assemblyLocation);
-                            if (assemblyN != null)
+                            var assemblyName = System.Reflection.AssemblyName.GetAssemblyName(assemblyLocation);
+                            if (assemblyName != null)
                             {
-                                var version = assemblyN.Version;
+                                var version = assemblyName.Version;
                                 if (version != null)
                                 {
                                     LogText += " - " + version;
